@@ -4,14 +4,28 @@ namespace PreCleanSegy
 {
     public class SegyConvertTests
     {
-        [Fact]
-        public unsafe void Ibm2IeeeConvertsANormalValue()
+        [Theory]
+        [InlineData(0xC2000000u, 0x80000000u)] // an unnormalized zero keeps its sign
+        [InlineData(0x21200000u, 0x00400000u)] // 2^-127 becomes a denormal
+        [InlineData(0x00100000u, 0x00000000u)] // 2^-260 is flushed to zero
+        [InlineData(0x7FFFFFFFu, 0x7F7FFFFFu)] // overflow is clamped, not infinity
+        public unsafe void Ibm2IeeeBranches(uint ibm, uint ieee)
         {
-            // -118.625 as an IBM float and as an IEEE float.
-            uint ibm = 0xC276A000u;
-            uint ieee;
-            SegyConvert.ibm2ieee(&ieee, &ibm, 1);
-            Assert.Equal(0xC2ED4000u, ieee);
+            uint result;
+            SegyConvert.ibm2ieee(&result, &ibm, 1);
+            Assert.Equal(ieee, result);
+        }
+
+        [Theory]
+        [InlineData(0x80000000u, 0x80000000u)] // -0
+        [InlineData(0x00400000u, 0x21200000u)] // the denormal 2^-127
+        [InlineData(0xFF800000u, 0xFFFFFFFFu)] // -infinity becomes the largest IBM magnitude
+        [InlineData(0x7FC00000u, 0x7FFFFFFFu)] // NaN too
+        public unsafe void Ieee2IbmBranches(uint ieee, uint ibm)
+        {
+            uint result;
+            SegyConvert.ieee2ibm(&result, &ieee, 1);
+            Assert.Equal(ibm, result);
         }
     }
 }
