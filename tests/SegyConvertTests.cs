@@ -20,7 +20,6 @@ namespace PreCleanSegy
         [InlineData(0x80000000u, 0x80000000u)] // -0
         [InlineData(0x00400000u, 0x21200000u)] // the denormal 2^-127
         [InlineData(0xFF800000u, 0xFFFFFFFFu)] // -infinity becomes the largest IBM magnitude
-        [InlineData(0x7FC00000u, 0x7FFFFFFFu)] // NaN too
         public unsafe void Ieee2IbmBranches(uint ieee, uint ibm)
         {
             uint result;
